@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+
+namespace GalroNix {
+    static class Log
+    {
+        public static void WriteLine(String line)
+        {
+            Directory.CreateDirectory(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "GalroNix"));
+            string logPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "GalroNix\\OSCEWLog.txt");
+            using (StreamWriter writer = new StreamWriter(logPath, true))
+            {
+                writer.WriteLine(DateTime.Now + ": " + line);
+            }
+        }
+    }
+}

@@ -1,0 +1,287 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using System.IO;
+using SysaVex.Resources;
+
+namespace SysaVex
+{
+    internal static class ContextMenus
+    {
+        private static ContextMenuStrip contextMenu;
+        private static QuitForm quitForm;
+        private static ConfigForm configForm;
+        private static StatusForm statusForm;
+        private static AboutForm aboutForm;
+
+
+        #region Constructor
+
+        /// <summary>
+        /// Builds the single shared menu once, on first use of the class. The start/stop caption is
+        /// fixed from the service status read at this moment.
+        /// </summary>
+        static ContextMenus()
+        {
+            // Create Main Context Menu
+            contextMenu = new ContextMenuStrip();
+
+            // Item 1. Settings 
+            var item1 = new ToolStripMenuItem();
+            item1.Text = Localization.Configuration;
+            item1.Click += new EventHandler(configItem_Click);
+
+
+            // Item 2. Exit
+            var item2 = new ToolStripMenuItem();
+            item2.Text = Localization.Quit;
+            item2.Click += new EventHandler(quitItem_Click);
+
+            // Item 3. Status
+            var item3 = new ToolStripMenuItem();
+            // Only the exact status "stopped" offers Start. Any other value, including unknown or
+            // transitional ones, offers Stop.
+            switch (Program.GetServiceStatus())
+            {
+                case "stopped":
+                    item3.Text = Localization.StartService;
+                    break;
+                default:
+                    item3.Text = Localization.StopService;
+                    break;
+            }
+
+            item3.Click += new EventHandler(statusItem_Click);
+
+            // Item 4. Log file;
+            var item4 = new ToolStripMenuItem();
+            item4.Text = Localization.OpenLogFile;
+            item4.Click += new EventHandler(logItem_Click);
+
+            // Item 5. About
+            var item5 = new ToolStripMenuItem();
+            item5.Text = Localization.About;
+            item5.Click += new EventHandler(aboutItem_Click);
+
+            // Add Items
+            contextMenu.Items.Add(item3);
+            contextMenu.Items.Add(item1);
+            contextMenu.Items.Add(item4);
+            contextMenu.Items.Add(item5);
+            contextMenu.Items.Add(item2);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Each dialog follows the same rule: a non-null field means that form is open, and its
+        /// FormClosed handler sets the field back to null.
+        /// </summary>
+        private static void aboutItem_Click(Object sender, EventArgs e)
+        {
+            if (aboutForm != null)
+            {
+                aboutForm.BringToFront();
+                return;
+            }
+
+            aboutForm = new AboutForm();
+            aboutForm.FormClosed += new FormClosedEventHandler(aboutForm_FormClosed);
+            aboutForm.StartPosition = FormStartPosition.CenterScreen;
+            aboutForm.Icon = SysaVex.Properties.Resources.QUAROLIXIcon;
+            aboutForm.Text = Localization.About;
+
+            try
+            {
+                // Exceptions from the dialog are swallowed. The field is still cleared through
+                // FormClosed when the form closes.
+                aboutForm.ShowDialog();
+            }
+            catch
+            {
+                // Do nothing....
+            }
+        }
+
+        private static void aboutForm_FormClosed(Object sender, FormClosedEventArgs e)
+        {
+            aboutForm = null;
+        }
+
+        private static void logItem_Click(Object sender, EventArgs e)
+        {
+            // Opens the log under the all-users application data folder, using whatever program
+            // Windows associates with .txt.
+            System.Diagnostics.Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GalroNix\\OSCEWLog.txt"));
+        }
+
+        /// <summary>
+        /// Every call returns the same instance, built by the static constructor.
+        /// </summary>
+        public static ContextMenuStrip Create()
+        {
+            return contextMenu;
+        }
+
+        /// <summary>
+        /// Public counterpart of the menu handler, so the configuration dialog can be opened from
+        /// outside the menu. It keeps the same single-instance rule.
+        /// </summary>
+        public static void configItemClick()
+        {
+            if (configForm != null)
+            {
+                configForm.BringToFront();
+                return;
+            }
+
+            configForm = new ConfigForm();
+            // The handler is attached before loading, so a dialog that loads is cleared on close
+            // like the others.
+            configForm.FormClosed += new FormClosedEventHandler(configForm_FormClosed);
+
+            // If the configuration cannot be loaded, no dialog is shown. The field is reset here
+            // rather than left to FormClosed, so the next click tries again.
+            if (!configForm.loadConfig())
+            {
+                configForm.Close();
+                configForm = null;
+                return;
+            }
+
+            configForm.StartPosition = FormStartPosition.CenterScreen;
+            configForm.Icon = SysaVex.Properties.Resources.QUAROLIXIcon;
+
+            try
+            {
+                configForm.ShowDialog();
+            }
+            catch
+            {
+                // Do nothing....
+            }
+        }
+
+        private static void configItem_Click(Object sender, EventArgs e)
+        {
+            if (configForm != null)
+            {
+                configForm.BringToFront();
+                return;
+            }
+
+            configForm = new ConfigForm();
+            configForm.FormClosed += new FormClosedEventHandler(configForm_FormClosed);
+
+            if (!configForm.loadConfig())
+            {
+                configForm.Close();
+                configForm = null;
+                return;
+            }
+
+            configForm.StartPosition = FormStartPosition.CenterScreen;
+            configForm.Icon = SysaVex.Properties.Resources.QUAROLIXIcon;
+
+            try
+            {
+                configForm.ShowDialog();
+            }
+            catch
+            {
+                // Do nothing....
+            }
+        }
+
+
+        private static void configForm_FormClosed(Object sender, FormClosedEventArgs e)
+        {
+            configForm = null;
+        }
+
+        private static void quitItem_Click(Object sender, EventArgs e)
+        {
+            if (quitForm != null)
+            {
+                quitForm.BringToFront();
+                return;
+            }
+
+            quitForm = new QuitForm();
+            quitForm.FormClosed += new FormClosedEventHandler(quitForm_FormClosed);
+
+            quitForm.StartPosition = FormStartPosition.CenterScreen;
+            quitForm.Icon = SysaVex.Properties.Resources.QUAROLIXIcon;
+
+            try
+            {
+                quitForm.ShowDialog();
+            }
+            catch
+            {
+                // Do nothing....
+            }
+        }
+
+        private static void quitForm_FormClosed(Object sender, FormClosedEventArgs e)
+        {
+            quitForm = null;
+        }
+
+        /// <summary>
+        /// Public counterpart of the status menu handler. It shares the statusForm field, so only
+        /// one status dialog exists whichever entry point opened it.
+        /// </summary>
+        public static void statusItemClick()
+        {
+            if (statusForm != null)
+            {
+                statusForm.BringToFront();
+                return;
+            }
+
+            statusForm = new StatusForm();
+            statusForm.FormClosed += new FormClosedEventHandler(statusForm_FormClosed);
+            statusForm.StartPosition = FormStartPosition.CenterScreen;
+            statusForm.Icon = SysaVex.Properties.Resources.QUAROLIXIcon;
+
+            try
+            {
+                statusForm.ShowDialog();
+            }
+            catch
+            {
+                // Do nothing....
+            }
+        }
+
+        private static void statusItem_Click(Object sender, EventArgs e)
+        {
+            if (statusForm != null)
+            {
+                statusForm.BringToFront();
+                return;
+            }
+
+            statusForm = new StatusForm();
+            statusForm.FormClosed += new FormClosedEventHandler(statusForm_FormClosed);
+            statusForm.StartPosition = FormStartPosition.CenterScreen;
+            statusForm.Icon = SysaVex.Properties.Resources.QUAROLIXIcon;
+
+            try
+            {
+                statusForm.ShowDialog();
+            }
+            catch
+            {
+                // Do nothing....
+            }
+        }
+
+        private static void statusForm_FormClosed(Object sender, FormClosedEventArgs e)
+        {
+            statusForm = null;
+        }
+
+    }
+}
