@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
+using GalroNix;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public class ServiceTests
+    {
+        internal static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GalroNix");
+        internal const string TestLog = "GalroNixTest";
+        const string TestSource = "GalroNixTestSource";
+
+        static ServiceTests()
+        {
+            if (!EventLog.SourceExists(TestSource))
+            {
+                EventLog.CreateEventSource(TestSource, TestLog);
+            }
+        }
+
+        internal static string LogText()
+        {
+            string path = Path.Combine(Folder, "OSCEWLog.txt");
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        internal static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+            {
+                Thread.Sleep(100);
+            }
+        }
+
+        internal static MailSettings CompleteMail()
+        {
+            return new MailSettings
+            {
+                ToEmailAddress = "admin@example.org", FromEmailAddress = "watcher@example.org", FromName = "Watcher",
+                SmtpServer = "127.0.0.1", SmtpPort = 2525, User = "user", Password = "secret",
+                MinutesToSend = 60, InitDateTime = DateTime.Now.AddDays(1), EventGroups = 2,
+                LicenseEmail = "owner@example.org", License = "CODE-1"
+            };
+        }
+
+        internal static FilterSettings Filters(Filter exclusive)
+        {
+            return new FilterSettings
+            {
+                inclusive_filters = new List<Filter> { new Filter { logName = TestLog, levels = new List<int> { 2, 3 } } },
+                exclusive_filters = exclusive == null ? new List<Filter>() : new List<Filter> { exclusive }
+            };
+        }
+
+        static void Write(string message, EventLogEntryType type, int id)
+        {
+            EventLog.WriteEntry(TestSource, message, type, id);
+        }
+
+        static void Invoke(GalroNixService service, string name, params object[] args)
+        {
+            typeof(GalroNixService).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, args);
+        }
+
+        static IConfigService Client()
+        {
+            return new ChannelFactory<IConfigService>(new GalroNix.NetNamedPipeBinding(), new EndpointAddress("net.pipe://localhost/PipeConfigService")).CreateChannel();
+        }
+
+        [Fact]
+        public void SettingsAreSavedEncryptedAndReadBackTrimmed()
+        {
+            Configuration.mailConfig = new MailSettings { ToEmailAddress = "to@example.org", EventGroups = 7, Subject = "mine" };
+            Configuration.filterConfig = new FilterSettings
+            {
+                inclusive_filters = new List<Filter> { new Filter { logName = "A" }, new Filter { logName = "B" }, new Filter { logName = "C" } },
+                exclusive_filters = new List<Filter>()
+            };
+            Configuration.lastMailConfig = new LastMailSettings { lastMailDateValid = true, lastMailDate = new DateTime(2026, 1, 2) };
+            Assert.True(Configuration.SaveConfiguration());
+            Assert.DoesNotContain("to@example.org", File.ReadAllText(Path.Combine(Folder, "OSCEWConfig.cfg")));
+
+            Configuration.mailConfig = null;
+            Configuration.filterConfig = null;
+            Assert.True(Configuration.GetConfiguration());
+            Assert.Equal("to@example.org", Configuration.mailConfig.ToEmailAddress);
+            Assert.Equal(3, Configuration.mailConfig.EventGroups);
+            Assert.Equal("Informe QUAROLIX Event Watcher v.%version% [%machine%][%level%]", Configuration.mailConfig.Subject);
+            Assert.Equal(new[] { "B", "C" }, Configuration.filterConfig.inclusive_filters.ConvertAll(f => f.logName));
+            Assert.Equal(new DateTime(2026, 1, 2), Configuration.lastMailConfig.lastMailDate);
+        }
+
+        [Fact]
+        public void ServiceStartsIdleWithDefaultsServesThePipeAndStops()
+        {
+            File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
+            var service = new GalroNixService();
+            Invoke(service, "OnStart", new object[] { new string[0] });
+            try
+            {
+                Assert.True(File.Exists(Path.Combine(Folder, "OSCEWConfig.cfg")));
+                Assert.Equal("idle", Client().GetServiceStatus());
+            }
+            finally
+            {
+                Invoke(service, "OnStop");
+            }
+            string log = LogText();
+            Assert.Contains("Starting v.0.4.11.55", log);
+            Assert.Contains("Error, code 012", log.Substring(log.LastIndexOf("Starting")));
+            Assert.EndsWith("Stopped", log.TrimEnd());
+            Assert.Equal("stopped", Program.status);
+        }
+
+        [Fact]
+        public void SettingsSetOverThePipeAreKeptAndStartTheWatchers()
+        {
+            File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
+            var service = new GalroNixService();
+            Invoke(service, "OnStart", new object[] { new string[0] });
+            try
+            {
+                IConfigService client = Client();
+                MailSettings mail = CompleteMail();
+                mail.EventGroups = 9;
+                Assert.True(client.SetMailConfig(mail));
+                Assert.Equal("idle", client.GetServiceStatus());
+                Assert.True(client.SetFilterConfig(Filters(null)));
+                Assert.Equal("running", client.GetServiceStatus());
+
+                Assert.Equal("admin@example.org", client.GetMailConfig().ToEmailAddress);
+                Assert.Equal(3, client.GetMailConfig().EventGroups);
+                Assert.Equal(TestLog, client.GetFilterConfig().inclusive_filters[0].logName);
+                Configuration.GetConfiguration();
+                Assert.Equal("secret", Configuration.mailConfig.Password);
+            }
+            finally
+            {
+                Invoke(service, "OnStop");
+            }
+        }
+
+        [Fact]
+        public void WatcherQueuesEventsThatPassTheFiltersOnly()
+        {
+            Configuration.mailConfig = CompleteMail();
+            Configuration.filterConfig = Filters(new Filter { logName = TestLog, levels = new List<int> { 2, 3 }, ids = new List<long> { 77 } });
+            Queue.DiscardQueue();
+            var watcher = new EventWatcher(TestLog);
+            try
+            {
+                Write("excluded by id", EventLogEntryType.Error, 77);
+                Write("information is not included", EventLogEntryType.Information, 5);
+                Write("passes", EventLogEntryType.Warning, 5);
+                Until(() => Queue.QueueSize() > 0);
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                watcher.CloseLog();
+            }
+            Assert.Equal(1, Queue.QueueSize());
+            Assert.Contains("----- " + TestLog + ", Warning, 5, " + TestSource, LogText());
+        }
+
+        [Fact]
+        public void QueueGoesOutAsOneMailWithGroupsAndOverflow()
+        {
+            Configuration.mailConfig = CompleteMail();
+            Configuration.mailConfig.Subject = "Informe QUAROLIX Event Watcher v.%version% [%machine%][%level%]";
+            Configuration.lastMailConfig = new LastMailSettings();
+            Queue.DiscardQueue();
+            DateTime at = new DateTime(2026, 3, 4, 5, 6, 7);
+            foreach (string hash in new[] { "a", "a", "b", "c", "d" })
+            {
+                Queue.AddToQueue(new MailContent
+                {
+                    log = TestLog, level = hash == "b" ? "Error" : "Warning", machine = "host1", body = "Event " + hash,
+                    hash = hash, rep = 1, ids = new List<int> { hash[0] }, fromDate = at, toDate = at
+                });
+            }
+            string[] before = Directory.GetFiles(MailDir.New);
+
+            Queue.SendQueue(null, null);
+
+            Assert.Equal(0, Queue.QueueSize());
+            Assert.True(Configuration.lastMailConfig.lastMailDateValid);
+            string mail = MailDir.Read(Directory.GetFiles(MailDir.New).Except(before).Single());
+            Assert.Contains("Subject: Informe QUAROLIX Event Watcher v.0.4.11.55 [host1][Error]", mail);
+            Assert.Contains("5 Eventos (3 Grupos)", mail);
+            Assert.Contains("2 Eventos Agrupados", mail);
+            Assert.Contains("Índices de los eventos en el registro: 97, 97", mail);
+            Assert.Contains("EVENTOS AGRUPADOS (Se superó el límite de eventos por correo)", mail);
+            Assert.Contains("Registro: " + TestLog + "\nNivel: Warning", mail);
+        }
+
+        [Fact]
+        public void MissedEventsSinceTheLastMailAreQueuedOnStart()
+        {
+            Configuration.mailConfig = CompleteMail();
+            Configuration.mailConfig.MissedEvents = true;
+            Configuration.filterConfig = Filters(null);
+            Queue.DiscardQueue();
+            Write("before the last mail", EventLogEntryType.Error, 5);
+            Thread.Sleep(1200);
+            Configuration.lastMailConfig = new LastMailSettings { lastMailDateValid = true, lastMailDate = DateTime.Now };
+            Thread.Sleep(1200);
+            Write("missed one", EventLogEntryType.Error, 5);
+            Write("missed two", EventLogEntryType.Warning, 6);
+
+            Program.StartWatcher();
+            Program.StopWatcher();
+
+            Assert.Equal(2, Queue.QueueSize());
+            Assert.Contains("2 missed events", LogText());
+        }
+    }
+}
