@@ -16,7 +16,7 @@ namespace Tests
     public class ServiceTests
     {
         internal static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GalroNix");
-        internal const string TestLog = "GalroNixTest";
+        internal static readonly string TestLog = "GalroNixTest";
         const string TestSource = "GalroNixTestSource";
 
         static ServiceTests()
@@ -66,9 +66,17 @@ namespace Tests
             EventLog.WriteEntry(TestSource, message, type, id);
         }
 
-        static void Invoke(GalroNixService service, string name, params object[] args)
+        internal static void Invoke(GalroNixService service, string name, params object[] args)
         {
             typeof(GalroNixService).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, args);
+        }
+
+        /// <summary>Starts the service in this process with the settings file as it is.</summary>
+        internal static GalroNixService Start()
+        {
+            var service = new GalroNixService();
+            Invoke(service, "OnStart", new object[] { new string[0] });
+            return service;
         }
 
         static IConfigService Client()
@@ -103,8 +111,7 @@ namespace Tests
         public void ServiceStartsIdleWithDefaultsServesThePipeAndStops()
         {
             File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
-            var service = new GalroNixService();
-            Invoke(service, "OnStart", new object[] { new string[0] });
+            GalroNixService service = Start();
             try
             {
                 Assert.True(File.Exists(Path.Combine(Folder, "OSCEWConfig.cfg")));
@@ -125,8 +132,7 @@ namespace Tests
         public void SettingsSetOverThePipeAreKeptAndStartTheWatchers()
         {
             File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
-            var service = new GalroNixService();
-            Invoke(service, "OnStart", new object[] { new string[0] });
+            GalroNixService service = Start();
             try
             {
                 IConfigService client = Client();

@@ -354,11 +354,7 @@ namespace SysaVex
             {
                 foreach (long id in filter.ids)
                 {
-                    // The id is cast to int before it is shown, so a stored value above
-                    // int.MaxValue comes back wrapped (negative) in the text box and is saved that
-                    // way on the next Save.
-                    var shortId = (int) id;
-                    idsTextBox.Text += shortId + ",";
+                    idsTextBox.Text += id + ",";
                 }
             }
             if (filter.sources != null)
@@ -454,7 +450,7 @@ namespace SysaVex
                     }
                 }
             }
-            // Ids are parsed as long, but the edit view shows them as int.
+            // Ids are parsed as long, as the edit view shows them.
             if (idsTextBox.Text.Length > 0)
             {
                 filter.ids = new List<long>();
