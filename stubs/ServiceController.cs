@@ -2,7 +2,8 @@
 // NotImplementedException on Linux. It plays the Windows service manager for the one service that
 // the tray controls, over Debian's mono-service: the service is GalroNix.exe beside this program,
 // run with the lock file /tmp/<service name>.lock, which holds its pid while it runs. It passes on
-// this program's environment (MONO_IOMAP, MONO_EVENTLOG_TYPE).
+// this program's environment (MONO_IOMAP, MONO_EVENTLOG_TYPE), starts the licence server stand-in
+// license_server.py beside it and points the service's http_proxy at that server.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -14,6 +15,7 @@ namespace SysaVex
     class ServiceController
     {
         private const ulong SigTermCaught = 1UL << 14;
+        private const int LicensePort = 18080;
         private readonly string directory = AppDomain.CurrentDomain.BaseDirectory;
         private readonly string lockFile;
 
@@ -53,13 +55,17 @@ namespace SysaVex
 
         public void Start()
         {
-            Run("mono-service", "\"-l:" + lockFile + "\" \"-d:" + directory + "\" GalroNix.exe");
+            // A second copy of the licence server finds its port taken and ends.
+            Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(directory, "license_server.py") + "\" " + LicensePort) { UseShellExecute = false }).Dispose();
+            var service = new ProcessStartInfo("mono-service", "\"-l:" + lockFile + "\" \"-d:" + directory + "\" GalroNix.exe") { UseShellExecute = false };
+            service.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + LicensePort;
+            Run(service);
         }
 
         /// <summary>mono-service runs OnStop on SIGTERM, then ends and removes the lock file.</summary>
         public void Stop()
         {
-            Run("kill", "-TERM " + LockedPid());
+            Run(new ProcessStartInfo("kill", "-TERM " + LockedPid()) { UseShellExecute = false });
         }
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
@@ -87,9 +93,9 @@ namespace SysaVex
             }
         }
 
-        private static void Run(string command, string arguments)
+        private static void Run(ProcessStartInfo command)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(command, arguments) { UseShellExecute = false }))
+            using (Process process = Process.Start(command))
             {
                 process.WaitForExit();
             }

@@ -41,6 +41,13 @@ namespace Tests
             }
         }
 
+        /// <summary>The licence state after a passed check: the next check is due in numHoursToCheckLicense hours.</summary>
+        internal static void LicenceCheckedAt(DateTime time)
+        {
+            typeof(Configuration).GetField("firstRun", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Configuration).GetField("lastLicenseCheck", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, time);
+        }
+
         internal static MailSettings CompleteMail()
         {
             return new MailSettings
@@ -129,7 +136,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsSetOverThePipeAreKeptAndStartTheWatchers()
+        public void SettingsSetOverThePipeAreKeptAndRestartTheWatchers()
         {
             File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
             GalroNixService service = Start();
@@ -140,8 +147,9 @@ namespace Tests
                 mail.EventGroups = 9;
                 Assert.True(client.SetMailConfig(mail));
                 Assert.Equal("idle", client.GetServiceStatus());
+                // Complete settings restart the watchers, behind the licence check, which the stand-in refuses.
                 Assert.True(client.SetFilterConfig(Filters(null)));
-                Assert.Equal("running", client.GetServiceStatus());
+                Assert.Equal("license", client.GetServiceStatus());
 
                 Assert.Equal("admin@example.org", client.GetMailConfig().ToEmailAddress);
                 Assert.Equal(3, client.GetMailConfig().EventGroups);
@@ -195,6 +203,7 @@ namespace Tests
                 });
             }
             string[] before = Directory.GetFiles(MailDir.New);
+            LicenceCheckedAt(DateTime.Now);
 
             Queue.SendQueue(null, null);
 
@@ -223,11 +232,32 @@ namespace Tests
             Write("missed one", EventLogEntryType.Error, 5);
             Write("missed two", EventLogEntryType.Warning, 6);
 
-            Program.StartWatcher();
-            Program.StopWatcher();
+            // What Program.StartWatcher does past the licence check.
+            typeof(Program).GetMethod("GetMissedEvents", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Configuration.LogsToWatch() });
 
             Assert.Equal(2, Queue.QueueSize());
             Assert.Contains("2 missed events", LogText());
+        }
+
+        [Fact]
+        public void LicenceIsAskedWhenForcedOrDueAndTheStandInRefusesIt()
+        {
+            Configuration.mailConfig = CompleteMail();
+            Configuration.filterConfig = Filters(null);
+            var watchers = (System.Collections.ArrayList)typeof(Program).GetField("m_EventLogsToMonitor", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            int started = watchers.Count;
+            Program.status = "running";
+
+            LicenceCheckedAt(DateTime.Now);
+            Program.StartWatcher();
+            Assert.Equal("license", Program.status);
+            Assert.Equal(started, watchers.Count);
+            Assert.EndsWith("Error, code 019", LogText().TrimEnd());
+
+            LicenceCheckedAt(DateTime.Now.AddHours(-9));
+            Assert.True(Configuration.CheckLicense(false));
+            LicenceCheckedAt(DateTime.Now.AddHours(-10));
+            Assert.False(Configuration.CheckLicense(false));
         }
     }
 }

@@ -154,6 +154,8 @@ namespace Tests
                     On("ConfigForm", form => form.Close())));
 
                 Assert.Equal(new[] { "Select filter", "Configuration saved", "Mail sended." }, messages);
+                // Saved complete, the settings meet the licence check, and the stand-in refuses the licence.
+                Assert.Equal("QUAROLIX Event Watcher (Status: LICENSE CODE NOT VALID FOR THE ", Icon.Text);
                 Assert.Equal("3221225477,", editedIds);
                 var saved = TrayProgram.GetMailConfig();
                 Assert.Equal(new object[] { "admin@example.org", "watcher@example.org", "Watcher", "127.0.0.1", 2525, "user", "secret", 60, mail.InitDateTime.ToString("g"), true, 2, "owner@example.org", "CODE-1" },

@@ -363,6 +363,12 @@ namespace GalroNix
 
         public static bool CheckLicense(bool force = false)
         {
+            if (testLicense && (force || firstRun || (DateTime.Now - lastLicenseCheck).TotalHours >= numHoursToCheckLicense))
+            {
+                firstRun = false;
+                lastLicenseCheck = DateTime.Now;
+                return CheckRemoteLicense();
+            }
             return true;
         }
 

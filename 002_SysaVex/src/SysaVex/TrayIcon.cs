@@ -17,12 +17,10 @@ namespace SysaVex
 
         public TrayIcon()
         {
-            // NotifyIcon.Text must stay under 64 characters or the setter throws, so the localized
-            // status words must stay short.
             notifyIcon = new NotifyIcon()
             {
                 Icon = Properties.Resources.QUAROLIXIcon,
-                Text = "QUAROLIX Event Watcher (" + Localization.ServiceStatus + ": " + Program.GetServiceStatusLocalized().ToUpper() + ")",
+                Text = StatusText(),
                 ContextMenuStrip = ContextMenus.Create(),
                 Visible = true
             };
@@ -36,7 +34,7 @@ namespace SysaVex
 
         public void UpdateStatus()
         {
-            notifyIcon.Text = "QUAROLIX Event Watcher (" + Localization.ServiceStatus + ": " + Program.GetServiceStatusLocalized().ToUpper() + ")";
+            notifyIcon.Text = StatusText();
             switch (Program.GetServiceStatus())
             {
                 case "stopped":
@@ -58,6 +56,16 @@ namespace SysaVex
                     notifyIcon.ContextMenuStrip.Items[0].Text = Localization.StopService;
                     break;
             }
+        }
+
+        /// <summary>
+        /// NotifyIcon.Text must stay under 64 characters or the setter throws, so the text is cut
+        /// there: the licence status word is longer.
+        /// </summary>
+        private static string StatusText()
+        {
+            string text = "QUAROLIX Event Watcher (" + Localization.ServiceStatus + ": " + Program.GetServiceStatusLocalized().ToUpper() + ")";
+            return text.Length < 64 ? text : text.Substring(0, 63);
         }
 
         public void Balloon(string text, string title, ToolTipIcon icon, string click)
