@@ -38,7 +38,7 @@ namespace SysaVex
                     throw new InvalidOperationException("Service GalroNix.exe was not found in " + directory);
                 }
                 string status = "/proc/" + LockedPid() + "/status";
-                if (!File.Exists(lockFile) || !File.Exists(status))
+                if (!File.Exists(status))
                 {
                     return ServiceControllerStatus.Stopped;
                 }
@@ -65,7 +65,12 @@ namespace SysaVex
         /// <summary>mono-service runs OnStop on SIGTERM, then ends and removes the lock file.</summary>
         public void Stop()
         {
-            Run(new ProcessStartInfo("kill", "-TERM " + LockedPid()) { UseShellExecute = false });
+            int pid = LockedPid();
+            if (pid == 0)
+            {
+                throw new InvalidOperationException("The service has not been started.");
+            }
+            Run(new ProcessStartInfo("kill", "-TERM " + pid) { UseShellExecute = false });
         }
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
