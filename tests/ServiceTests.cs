@@ -16,6 +16,7 @@ namespace Tests
     public class ServiceTests
     {
         internal static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GalroNix");
+        internal static readonly string SettingsFile = Path.Combine(Folder, "OSCEWConfig.cfg");
         internal static readonly string TestLog = "GalroNixTest";
         const string TestSource = "GalroNixTestSource";
 
@@ -102,7 +103,7 @@ namespace Tests
             };
             Configuration.lastMailConfig = new LastMailSettings { lastMailDateValid = true, lastMailDate = new DateTime(2026, 1, 2) };
             Assert.True(Configuration.SaveConfiguration());
-            Assert.DoesNotContain("to@example.org", File.ReadAllText(Path.Combine(Folder, "OSCEWConfig.cfg")));
+            Assert.DoesNotContain("to@example.org", File.ReadAllText(SettingsFile));
 
             Configuration.mailConfig = null;
             Configuration.filterConfig = null;
@@ -117,11 +118,11 @@ namespace Tests
         [Fact]
         public void ServiceStartsIdleWithDefaultsServesThePipeAndStops()
         {
-            File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
+            File.Delete(SettingsFile);
             GalroNixService service = Start();
             try
             {
-                Assert.True(File.Exists(Path.Combine(Folder, "OSCEWConfig.cfg")));
+                Assert.True(File.Exists(SettingsFile));
                 Assert.Equal("idle", Client().GetServiceStatus());
             }
             finally
@@ -138,7 +139,7 @@ namespace Tests
         [Fact]
         public void SettingsSetOverThePipeAreKeptAndRestartTheWatchers()
         {
-            File.Delete(Path.Combine(Folder, "OSCEWConfig.cfg"));
+            File.Delete(SettingsFile);
             GalroNixService service = Start();
             try
             {

@@ -37,11 +37,6 @@ namespace Tests
             return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
         }
 
-        static void DefaultSettings()
-        {
-            File.Delete(Path.Combine(ServiceTests.Folder, "OSCEWConfig.cfg"));
-        }
-
         [Fact]
         public void TrayTextAndMenuFollowTheServiceStatus()
         {
@@ -49,7 +44,7 @@ namespace Tests
             Assert.Equal("QUAROLIX Event Watcher (Status: STOPPED)", Icon.Text);
             Assert.Equal("Start service", Icon.ContextMenuStrip.Items[0].Text);
 
-            DefaultSettings();
+            File.Delete(ServiceTests.SettingsFile);
             GalroNixService service = ServiceTests.Start();
             try
             {
@@ -67,7 +62,7 @@ namespace Tests
         public void ServiceManagerStartsAndStopsTheServiceProcess()
         {
             SetStatic(typeof(TrayProgram), "watcherService", new Tray::SysaVex.ServiceController("GalroNixService"));
-            DefaultSettings();
+            File.Delete(ServiceTests.SettingsFile);
             int starts = ServiceTests.LogText().Split('\n').Count(l => l.EndsWith("Starting v.0.4.11.55"));
 
             TrayProgram.StartService();
