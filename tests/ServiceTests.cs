@@ -113,6 +113,13 @@ namespace Tests
             Assert.Equal("Informe QUAROLIX Event Watcher v.%version% [%machine%][%level%]", Configuration.mailConfig.Subject);
             Assert.Equal(new[] { "B", "C" }, Configuration.filterConfig.inclusive_filters.ConvertAll(f => f.logName));
             Assert.Equal(new DateTime(2026, 1, 2), Configuration.lastMailConfig.lastMailDate);
+
+            // A file that another program holds open can't be read now: the settings are not replaced by defaults.
+            using (File.Open(SettingsFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.False(Configuration.GetConfiguration());
+            }
+            Assert.Equal("to@example.org", Configuration.mailConfig.ToEmailAddress);
         }
 
         [Fact]
@@ -134,6 +141,21 @@ namespace Tests
             Assert.Contains("Error, code 012", log.Substring(log.LastIndexOf("Starting")));
             Assert.EndsWith("Stopped", log.TrimEnd());
             Assert.Equal("stopped", Program.status);
+
+            // Settings that can be neither read nor written end the start at code 007; the stop still stops.
+            File.Delete(SettingsFile);
+            Directory.CreateDirectory(SettingsFile);
+            try
+            {
+                Invoke(Start(), "OnStop");
+            }
+            finally
+            {
+                Directory.Delete(SettingsFile);
+            }
+            log = LogText();
+            Assert.Contains("Error, code 007", log.Substring(log.LastIndexOf("Starting")));
+            Assert.EndsWith("Stopped", log.TrimEnd());
         }
 
         [Fact]
@@ -174,6 +196,8 @@ namespace Tests
             try
             {
                 Write("excluded by id", EventLogEntryType.Error, 77);
+                // The id that the filter names is the one shown, without the instance id's qualifier bits.
+                EventLog.WriteEvent(TestSource, new EventInstance(0x4000004D, 0, EventLogEntryType.Error), "excluded by id, with qualifier bits");
                 Write("information is not included", EventLogEntryType.Information, 5);
                 Write("passes", EventLogEntryType.Warning, 5);
                 Until(() => Queue.QueueSize() > 0);
@@ -185,6 +209,15 @@ namespace Tests
             }
             Assert.Equal(1, Queue.QueueSize());
             Assert.Contains("----- " + TestLog + ", Warning, 5, " + TestSource, LogText());
+
+            // The same event as a log read through the new API hands it on, with no user: it is queued all the same.
+            Queue.DiscardQueue();
+            EventLogEntry passes = new EventLog(TestLog).Entries.Cast<EventLogEntry>().Last();
+            Assembly service = typeof(EventWatcher).Assembly;
+            object record = Activator.CreateInstance(service.GetType("System.Diagnostics.Eventing.Reader.EventRecord"), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { passes }, null);
+            object args = Activator.CreateInstance(service.GetType("System.Diagnostics.Eventing.Reader.EventRecordWrittenEventArgs"), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { record }, null);
+            typeof(EventWatcher).GetMethod("m_EventLogWatcher_EventRecordWritten", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(watcher, new object[] { null, args });
+            Assert.Equal(1, Queue.QueueSize());
         }
 
         [Fact]
@@ -224,7 +257,8 @@ namespace Tests
         {
             Configuration.mailConfig = CompleteMail();
             Configuration.mailConfig.MissedEvents = true;
-            Configuration.filterConfig = Filters(null);
+            // Events that carry no user don't match a filter by user, so this one excludes neither.
+            Configuration.filterConfig = Filters(new Filter { logName = TestLog, levels = new List<int> { 2, 3 }, users = new List<string> { "nobody" } });
             Queue.DiscardQueue();
             Write("before the last mail", EventLogEntryType.Error, 5);
             Thread.Sleep(1200);

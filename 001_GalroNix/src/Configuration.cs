@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
@@ -65,6 +66,7 @@ namespace GalroNix
                         provider.CreateDecryptor(), CryptoStreamMode.Read))
                     {
                         var bFormatter = new BinaryFormatter();
+                        bFormatter.Binder = new SettingsBinder();
                         mailConfig = (MailSettings)bFormatter.Deserialize(cryptoStream);
                         filterConfig = (FilterSettings)bFormatter.Deserialize(cryptoStream);
                         lastMailConfig = (LastMailSettings)bFormatter.Deserialize(cryptoStream);
@@ -82,10 +84,27 @@ namespace GalroNix
 
                 return true;
             }
-            catch
+            catch (Exception e)
             {
                 Log.WriteLine("Error, code 001");   //Error getting the configuration from file
+                // A file that is there but cannot be read now (held by another program) keeps its settings.
+                if (e is IOException && !(e is FileNotFoundException)) return false;
                 return SaveDefaultConfiguration();
+            }
+        }
+
+        /// <summary>Lets the settings file name no types but the ones that it holds.</summary>
+        private sealed class SettingsBinder : SerializationBinder
+        {
+            private static readonly Type[] settingsTypes = { typeof(MailSettings), typeof(FilterSettings), typeof(LastMailSettings),
+                typeof(Filter), typeof(List<Filter>), typeof(List<int>), typeof(List<long>), typeof(List<string>) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (Array.IndexOf(settingsTypes, type) < 0)
+                    throw new SerializationException("Type not allowed in the settings file: " + typeName);
+                return type;
             }
         }
 
@@ -211,7 +230,7 @@ namespace GalroNix
 
                 try
                 {
-                    if (filter.ids != null && filter.ids.Count > 0 && !filter.ids.Contains(eventlog.InstanceId))
+                    if (filter.ids != null && filter.ids.Count > 0 && !filter.ids.Contains(eventlog.InstanceId & 0xFFFF))
                         return false;
                 }
                 catch {
@@ -283,7 +302,7 @@ namespace GalroNix
             if (filter.sources != null && filter.sources.Count > 0 && !filter.sources.Contains(eventlog.ProviderName))
                 return false;
 
-            if (filter.users != null && filter.users.Count > 0 && !filter.users.Contains(eventlog.UserId.ToString()))
+            if (filter.users != null && filter.users.Count > 0 && !filter.users.Contains(Convert.ToString(eventlog.UserId)))
                 return false;
 
             if (filter.computers != null && filter.computers.Count > 0 && !filter.computers.Contains(eventlog.MachineName))

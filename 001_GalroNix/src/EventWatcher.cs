@@ -79,7 +79,7 @@ namespace GalroNix
                     }
                     catch
                     {
-                        user_name = e.EventRecord.UserId.ToString();
+                        user_name = Convert.ToString(e.EventRecord.UserId);
                     }
 
                     //Send mail

@@ -62,7 +62,7 @@ namespace GalroNix
 
         protected override void OnStop()
         {
-            host.Close();
+            if (host != null) host.Close();
             Program.StopWatcher();
             Program.status = "stopped";
             Log.WriteLine("Stopped");
