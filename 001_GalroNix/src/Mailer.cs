@@ -27,7 +27,9 @@ namespace GalroNix
                     System.Net.NetworkCredential credential = new System.Net.NetworkCredential(Configuration.mailConfig.User, Configuration.mailConfig.Password, "");
                     client.Credentials = credential;
 
-                    client.Send(message);
+                    using (client)
+                    using (message)
+                        client.Send(message);
                     return true;
                 }
                 catch

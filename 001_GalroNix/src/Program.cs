@@ -226,6 +226,7 @@ namespace GalroNix
             {
                 ew.CloseLog();
             }
+            m_EventLogsToMonitor.Clear();
         }
 
         public static void FirstRunTimerWakeUp(Object source, ElapsedEventArgs e)
