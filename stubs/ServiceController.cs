@@ -53,6 +53,11 @@ namespace SysaVex
             }
         }
 
+        /// <summary>Status is read afresh on each call, so there is nothing to refresh.</summary>
+        public void Refresh()
+        {
+        }
+
         public void Start()
         {
             // A second copy of the licence server finds its port taken and ends.

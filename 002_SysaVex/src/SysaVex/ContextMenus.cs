@@ -94,8 +94,9 @@ namespace SysaVex
             try
             {
                 // Exceptions from the dialog are swallowed. The field is still cleared through
-                // FormClosed when the form closes.
-                aboutForm.ShowDialog();
+                // FormClosed when the form closes, and the form is disposed when ShowDialog returns.
+                using (aboutForm)
+                    aboutForm.ShowDialog();
             }
             catch
             {
@@ -111,8 +112,16 @@ namespace SysaVex
         private static void logItem_Click(Object sender, EventArgs e)
         {
             // Opens the log under the all-users application data folder, using whatever program
-            // Windows associates with .txt.
-            System.Diagnostics.Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GalroNix\\OSCEWLog.txt"));
+            // Windows associates with .txt. A log that is not there yet, or no such program, is
+            // reported and leaves the tray running.
+            try
+            {
+                System.Diagnostics.Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GalroNix\\OSCEWLog.txt"));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Localization.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>
@@ -154,7 +163,8 @@ namespace SysaVex
 
             try
             {
-                configForm.ShowDialog();
+                using (configForm)
+                    configForm.ShowDialog();
             }
             catch
             {
@@ -185,7 +195,8 @@ namespace SysaVex
 
             try
             {
-                configForm.ShowDialog();
+                using (configForm)
+                    configForm.ShowDialog();
             }
             catch
             {
@@ -215,7 +226,8 @@ namespace SysaVex
 
             try
             {
-                quitForm.ShowDialog();
+                using (quitForm)
+                    quitForm.ShowDialog();
             }
             catch
             {
@@ -247,7 +259,8 @@ namespace SysaVex
 
             try
             {
-                statusForm.ShowDialog();
+                using (statusForm)
+                    statusForm.ShowDialog();
             }
             catch
             {
@@ -270,7 +283,8 @@ namespace SysaVex
 
             try
             {
-                statusForm.ShowDialog();
+                using (statusForm)
+                    statusForm.ShowDialog();
             }
             catch
             {

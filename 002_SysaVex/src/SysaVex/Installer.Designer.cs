@@ -20,9 +20,9 @@ namespace SysaVex
             try
             {
                 Process[] ps = Process.GetProcessesByName("SysaVex");
-                if (ps.Length > 0)
+                foreach (Process p in ps)
                 {
-                    ps[0].Kill();
+                    p.Kill();
                 }
             }
             catch

@@ -16,6 +16,7 @@ namespace SysaVex
     {
         public static ServiceControllerStatus ServiceStatus()
         {
+            watcherService.Refresh();
             return watcherService.Status;
         }
 
@@ -195,6 +196,7 @@ namespace SysaVex
         /// </summary>
         public static void ShowStatus()
         {
+            watcherService.Refresh();
             if (!watcherService.Status.Equals(ServiceControllerStatus.Running))
             {
                 trayIcon.Balloon(Resources.Localization.NotRunningError, Resources.Localization.Error, ToolTipIcon.Error, "service");
