@@ -72,7 +72,7 @@ namespace GalroNix
         }
         public bool SendTestMail()
         {
-            return Mailer.SendMail("QUAROLIX Event Watcher Report v.0.4.11.55", "QUAROLIX Event Watcher Report" + "\n\n" + "Test Email" );
+            return Mailer.SendMail("QUAROLIX Event Watcher Report v." + DalleRio.Versioning.Version, "QUAROLIX Event Watcher Report" + "\n\n" + "Test Email" );
         }
     }
 }

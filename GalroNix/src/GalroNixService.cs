@@ -34,7 +34,7 @@ namespace GalroNix
         protected override void OnStart(string[] args)
         {
             Program.status = "starting";
-            Log.WriteLine("Starting v.0.4.11.55");
+            Log.WriteLine("Starting v." + DalleRio.Versioning.Version);
             if (!Configuration.GetConfiguration())
             {
                 Log.WriteLine("Error, code 007");

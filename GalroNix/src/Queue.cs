@@ -152,7 +152,7 @@ namespace GalroNix
                     body = body + mail.body + "\n\n";
                 }
                 subject = Configuration.mailConfig.Subject;
-                subject = subject.Replace("%version%", "0.4.11.55");
+                subject = subject.Replace("%version%", DalleRio.Versioning.Version);
                 subject = subject.Replace("%machine%", machines);
                 subject = subject.Replace("%level%", levels);
                 if (Mailer.SendMail(subject, body))
