@@ -26,49 +26,49 @@ namespace SysaVex
             // Create Main Context Menu
             contextMenu = new ContextMenuStrip();
 
-            // Item 1. Settings 
-            var item1 = new ToolStripMenuItem();
-            item1.Text = Localization.Configuration;
-            item1.Click += new EventHandler(configItem_Click);
+            // Settings
+            var configItem = new ToolStripMenuItem();
+            configItem.Text = Localization.Configuration;
+            configItem.Click += new EventHandler(configItem_Click);
 
 
-            // Item 2. Exit
-            var item2 = new ToolStripMenuItem();
-            item2.Text = Localization.Quit;
-            item2.Click += new EventHandler(quitItem_Click);
+            // Exit
+            var quitItem = new ToolStripMenuItem();
+            quitItem.Text = Localization.Quit;
+            quitItem.Click += new EventHandler(quitItem_Click);
 
-            // Item 3. Status
-            var item3 = new ToolStripMenuItem();
+            // Status
+            var statusItem = new ToolStripMenuItem();
             // Only the exact status "stopped" offers Start. Any other value, including unknown or
             // transitional ones, offers Stop.
             switch (Program.GetServiceStatus())
             {
                 case "stopped":
-                    item3.Text = Localization.StartService;
+                    statusItem.Text = Localization.StartService;
                     break;
                 default:
-                    item3.Text = Localization.StopService;
+                    statusItem.Text = Localization.StopService;
                     break;
             }
 
-            item3.Click += new EventHandler(statusItem_Click);
+            statusItem.Click += new EventHandler(statusItem_Click);
 
-            // Item 4. Log file;
-            var item4 = new ToolStripMenuItem();
-            item4.Text = Localization.OpenLogFile;
-            item4.Click += new EventHandler(logItem_Click);
+            // Log file
+            var logItem = new ToolStripMenuItem();
+            logItem.Text = Localization.OpenLogFile;
+            logItem.Click += new EventHandler(logItem_Click);
 
-            // Item 5. About
-            var item5 = new ToolStripMenuItem();
-            item5.Text = Localization.About;
-            item5.Click += new EventHandler(aboutItem_Click);
+            // About
+            var aboutItem = new ToolStripMenuItem();
+            aboutItem.Text = Localization.About;
+            aboutItem.Click += new EventHandler(aboutItem_Click);
 
             // Add Items
-            contextMenu.Items.Add(item3);
-            contextMenu.Items.Add(item1);
-            contextMenu.Items.Add(item4);
-            contextMenu.Items.Add(item5);
-            contextMenu.Items.Add(item2);
+            contextMenu.Items.Add(statusItem);
+            contextMenu.Items.Add(configItem);
+            contextMenu.Items.Add(logItem);
+            contextMenu.Items.Add(aboutItem);
+            contextMenu.Items.Add(quitItem);
         }
 
         #endregion
