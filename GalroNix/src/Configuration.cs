@@ -22,8 +22,8 @@ namespace GalroNix
 
     public static class Configuration
     {
-        private const String key1 = "ABCDEFGH";
-        private const String key2 = "ABCDEFGH";
+        private const String desKey = "ABCDEFGH";
+        private const String desIV = "ABCDEFGH";
 
         private const bool testLicense = true;
 
@@ -60,8 +60,8 @@ namespace GalroNix
                 using (Stream fStream = File.Open(filePath, FileMode.Open))
                 {
                     var provider = new DESCryptoServiceProvider();
-                    provider.Key = Encoding.ASCII.GetBytes(key1);
-                    provider.IV = Encoding.ASCII.GetBytes(key2);
+                    provider.Key = Encoding.ASCII.GetBytes(desKey);
+                    provider.IV = Encoding.ASCII.GetBytes(desIV);
                     using (var cryptoStream = new CryptoStream(fStream,
                         provider.CreateDecryptor(), CryptoStreamMode.Read))
                     {
@@ -125,8 +125,8 @@ namespace GalroNix
                 using (Stream fStream = File.Open(filePath, FileMode.Create))
                 {
                     var provider = new DESCryptoServiceProvider();
-                    provider.Key = Encoding.ASCII.GetBytes(key1);
-                    provider.IV = Encoding.ASCII.GetBytes(key2);
+                    provider.Key = Encoding.ASCII.GetBytes(desKey);
+                    provider.IV = Encoding.ASCII.GetBytes(desIV);
                     using (var cryptoStream = new CryptoStream(fStream,
                         provider.CreateEncryptor(), CryptoStreamMode.Write))
                     {
